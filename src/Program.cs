@@ -128,11 +128,10 @@ namespace FVCreator
                         }
                         break;
 
-                    // An unrecognised FV_TYPE value reaching here still falls through to
-                    // GenerateFV with whatever is in lsFFs.
                     default:
                         Console.WriteLine("Invalid FvType: {0}", FvType);
-                        break;
+                        RemoveFiles(lsAllExes);
+                        return;
 
                 }
 
@@ -238,7 +237,7 @@ namespace FVCreator
         private static bool ValidateSysFwVerBinaryFile(ref QSYS_FW_VERSION_DATA FwVerBinaryData)
         {
             // Every check runs even after one fails; the result is the AND of all of them. If an
-            // exception occurs, it is logged and the result so far is returned.
+            // exception occurs, it is logged and the file is invalid.
             bool bValid = true;
             string[] sRevision = new string[2];
             UInt32 Crc32Val = 0;
@@ -287,6 +286,7 @@ namespace FVCreator
             catch (Exception e)
             {
                 Console.WriteLine("Encountered exception Message = {0}", e.Message);
+                bValid = false;
             }
 
             return bValid;
@@ -542,6 +542,8 @@ namespace FVCreator
 
                     try
                     {
+                        // cleared first, as a null array field is not written
+                        Marshal.Copy(bytes, 0, Ptr, bytes.Length);
                         Marshal.StructureToPtr(item, Ptr, false);
 
                         Marshal.Copy(Ptr, bytes, 0, bytes.Length);
@@ -648,7 +650,7 @@ namespace FVCreator
             // The entry's own InputPath is tried first; the command-line search paths are tried
             // after it, in the order given, and the first hit wins. A null result means the file
             // was found nowhere.
-            FileInfo fTmp = new FileInfo(RawFwentry.InputPath + "\\" + RawFwentry.InputBinary);
+            FileInfo fTmp = new FileInfo(RawFwentry.InputPath + Path.DirectorySeparatorChar + RawFwentry.InputBinary);
             if (fTmp.Exists)
             {
                 Console.WriteLine("INFO: File {0} found at {1}.", RawFwentry.InputBinary, RawFwentry.InputPath);
@@ -657,7 +659,7 @@ namespace FVCreator
 
             foreach (string str in lsSearchPaths)
             {
-                fTmp = new FileInfo(str + "\\" + RawFwentry.InputBinary);
+                fTmp = new FileInfo(str + Path.DirectorySeparatorChar + RawFwentry.InputBinary);
                 if (fTmp.Exists)
                     return str;
             }
@@ -698,7 +700,7 @@ namespace FVCreator
                 // UseShellExecute must be false for output redirection. The tool's standard output
                 // is echoed to the console after it has been read to the end, which also waits for
                 // the output to close.
-                ProcessStartInfo ProcessInfo = new ProcessStartInfo(sExecutable, sArguments);
+                ProcessStartInfo ProcessInfo = new ProcessStartInfo(Path.GetFullPath(sExecutable), sArguments);
                 ProcessInfo.RedirectStandardOutput = true;
                 ProcessInfo.RedirectStandardError = true;
                 ProcessInfo.UseShellExecute = false;
@@ -1371,11 +1373,11 @@ namespace FVCreator
             }
 
             // DPP entries whose destination file name (upper-cased) is in the predefined table get
-            // that fixed GUID. Any other update type, or an unlisted DPP file name, falls through
-            // to a new random GUID.
+            // that fixed GUID. Any other update type, or an unlisted or absent DPP file name, falls
+            // through to a new random GUID.
             if ((MetaDataFwentry.UpdateType == (UInt32)FWENTRY_UPDATE_TYPE.DPP_OBVIRO ||
                  MetaDataFwentry.UpdateType == (UInt32)FWENTRY_UPDATE_TYPE.DPP_OEM ||
-                 MetaDataFwentry.UpdateType == (UInt32)FWENTRY_UPDATE_TYPE.DPP_EFI) && gDynamicVar.dFileGuidByDestDppItemFile.ContainsKey(RawFwentry.UpdatePath.FileName.ToUpper()))
+                 MetaDataFwentry.UpdateType == (UInt32)FWENTRY_UPDATE_TYPE.DPP_EFI) && RawFwentry.UpdatePath.FileName != null && gDynamicVar.dFileGuidByDestDppItemFile.ContainsKey(RawFwentry.UpdatePath.FileName.ToUpper()))
             {
                 // assign predefined GUID
                 FileGuid = gDynamicVar.dFileGuidByDestDppItemFile[RawFwentry.UpdatePath.FileName.ToUpper()];
@@ -1767,6 +1769,7 @@ namespace FVCreator
                             String sDestDevice2 = new String(QpayloadFwEntry2.UpdatePath.PartitionName);
                             String sDestDevice2Backup = new String(QpayloadFwEntry2.BackupPath.PartitionName);
 
+                            matchIdentifierEntry = matchIdentifierAttribute = null;
                             if(gDynamicVar.isMatchIdentifierInXML)
                             {
                                 // An identifier of all zero characters counts as absent.
