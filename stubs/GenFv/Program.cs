@@ -124,7 +124,7 @@ namespace GenFv
                     }
                     byte[] ffs = File.ReadAllBytes(sFile);
                     // with erase polarity 1 the state bits are stored inverted
-                    if (bErasedIsOne && ffs.Length > FFS_STATE_OFFSET)
+                    if (bErasedIsOne)
                     {
                         ffs[FFS_STATE_OFFSET] = (byte)~ffs[FFS_STATE_OFFSET];
                     }
