@@ -37,11 +37,12 @@ namespace FVCreator
             GlobalDynamicVariable gDynamicVar = new GlobalDynamicVariable();
             QSYS_FW_VERSION_DATA FwVerBinaryData = new QSYS_FW_VERSION_DATA();
             FV_TYPE FvType = FV_TYPE.UNKNOWN;
+            List<string> lsAllExes = new List<string>();
 
             try
             {
                 // Extract all the internal executables and return the list of all executables
-                List<string> lsAllExes = ReGenerateAllExecutables();
+                lsAllExes = ReGenerateAllExecutables();
                 // The external tools are located among the extracted resources by name, so
                 // extraction must happen before any argument handling.
                 string sGenffs = GetExeName(lsAllExes, "Genffs");
@@ -57,6 +58,7 @@ namespace FVCreator
                 else if ((args.Length == 1) && (args[0].Equals("-v", StringComparison.CurrentCultureIgnoreCase)))
                 {
                     Console.WriteLine("Version: {0}", TOOL_VERSION_STRING);
+                    RemoveFiles(lsAllExes);
                     return;
                 }
 
@@ -69,6 +71,7 @@ namespace FVCreator
                     if (!Enum.TryParse<FV_TYPE>(args[2], true, out FvType))
                     {
                         Console.WriteLine("Invalid FvType detected {0}!\n", args[2]);
+                        RemoveFiles(lsAllExes);
                         return;
                     }
                 }
@@ -76,6 +79,7 @@ namespace FVCreator
                 {
                     Console.WriteLine("Invalid arguments!\n");
                     PrintHelp();
+                    RemoveFiles(lsAllExes);
                     return;
                 }
 
@@ -139,6 +143,8 @@ namespace FVCreator
                 if (!GenerateFV(sOutputFileName, ref lsFFs, sGenfv))
                 {
                     Console.WriteLine("GenerateFV failed.\n");
+                    RemoveFiles(lsFFs);
+                    RemoveFiles(lsAllExes);
                     return;
                 }
 
@@ -152,6 +158,8 @@ namespace FVCreator
             catch (Exception e)
             {
                 Console.WriteLine("Encountered exception Message = {0}", e.Message);
+                RemoveFiles(lsFFs);
+                RemoveFiles(lsAllExes);
             }
         }
 
@@ -305,15 +313,24 @@ namespace FVCreator
                 FileStream fileStream = File.Open(sFwVerBinaryFile, FileMode.Open);
                 BinaryReader fileReader = new BinaryReader(fileStream);
                 Byte[] fileData = fileReader.ReadBytes(Convert.ToInt32(FwVerBinaryData.VersionDataSize));
+                fileReader.Close();
+
+                // A file shorter than the structure is refused rather than read past its end.
+                if (fileData.Length < FwVerBinaryData.VersionDataSize)
+                {
+                    return false;
+                }
                 GCHandle handle = GCHandle.Alloc(fileData, GCHandleType.Pinned);
 
                 // The bytes are pinned so that Marshal.PtrToStructure can read them through a
-                // fixed address. A file shorter than the structure yields a short array.
+                // fixed address.
                 FwVerBinaryData = (QSYS_FW_VERSION_DATA)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(QSYS_FW_VERSION_DATA));
+                handle.Free();
             }
             catch (Exception e)
             {
                 Console.WriteLine("Encountered exception Message = {0}", e.Message);
+                bResult = false;
             }
 
             return bResult;
@@ -422,6 +439,7 @@ namespace FVCreator
             catch (Exception e)
             {
                 Console.WriteLine("Encountered exception Message = {0}", e.Message);
+                return false;
             }
 
             return true;
@@ -553,6 +571,7 @@ namespace FVCreator
                     catch (Exception e)
                     {
                         Console.WriteLine("ERROR: Exception in foreach loop (error:{0}).\n", e.Message);
+                        fileWriter.Close();
                         return false;
                     }
                     finally
@@ -710,6 +729,8 @@ namespace FVCreator
                 Process.StartInfo = ProcessInfo;
 
                 Process.Start();
+                // standard error is read and dropped, so that a full pipe cannot block the tool
+                Process.BeginErrorReadLine();
 
                 Console.WriteLine(Process.StandardOutput.ReadToEnd());
             }

@@ -55,8 +55,9 @@ namespace FVCreator.Tests
             writer.Write(0u);
             writer.Write(fwVersion);
             writer.Write(lowestVersion);
-            byte[] bytes = stream.ToArray();
-            BitConverter.GetBytes(Program.CalcCRC32(bytes, 28)).CopyTo(bytes, 16);
+            // a size below 28 gives a file of that length
+            byte[] bytes = stream.ToArray().Take((int)Math.Min(size, 28)).ToArray();
+            BitConverter.GetBytes(Program.CalcCRC32(bytes, (uint)bytes.Length)).CopyTo(bytes, 16);
             return bytes;
         }
 

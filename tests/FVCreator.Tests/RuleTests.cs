@@ -54,6 +54,7 @@ namespace FVCreator.Tests
               "same partition update path found in the list." },
             // finding images
             { Xml(A), "File a.bin cannot be found in any of the search paths." },
+            { Xml(Entry("a", Part("a_a"), Part("a_b"))), "ERROR: Error Generating FFS files." },
         };
 
         [Theory]
@@ -72,6 +73,8 @@ namespace FVCreator.Tests
         [InlineData(true, 16, 28, "ERROR: Wrong SYSFW_VERSION.BIN file is supplied")]
         // a VersionDataSize past the structure makes the CRC check throw
         [InlineData(true, -1, 64, "ERROR: Wrong SYSFW_VERSION.BIN file is supplied")]
+        // a file shorter than the structure, its CRC over its own length
+        [InlineData(true, -1, 20, "ERROR: Error parsing SYSFW_VERSION.BIN file")]
         public void RefusedVersionFileWritesNoFv(bool present, int flippedByte, uint size, string expected)
         {
             using (FvRun run = new FvRun())
