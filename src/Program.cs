@@ -177,7 +177,7 @@ namespace FVCreator
             {
                 if ((data & 1) != 0x00)
                 {
-                    resData |= (uint)(1 << ((int)(len - 1) - (int)i));
+                    resData |= 1u << (int)(len - 1 - i);
                 }
                 data >>= 1;
             }
@@ -236,7 +236,7 @@ namespace FVCreator
 
             // Reflects the 32-bit register back and applies the final XOR. An empty buffer (len 0)
             // gives 0.
-            return Reflect(remainder, 32) ^ 0xffffffff;
+            return Reflect(remainder, 32) ^ outputXOR;
         }
 
         #endregion
@@ -258,7 +258,7 @@ namespace FVCreator
                 // example, 0x00010000 gives "1" and "0", joined as "1.0".
                 sRevision[0] = Convert.ToString(FwVerBinaryData.Revision >> 16);
 
-                if (!SYS_FW_VERSION_DATA_REVISION.Equals(string.Format(string.Join(".", sRevision))))
+                if (!SYS_FW_VERSION_DATA_REVISION.Equals(string.Join(".", sRevision)))
                 {
                     bValid = false;
                 }
@@ -347,10 +347,8 @@ namespace FVCreator
 
             try
             {
-                foreach (XML_RAW_FWENTRY item in gDynamicVar.XmlRawFwEntryList)
+                foreach (XML_RAW_FWENTRY RawFwentry in gDynamicVar.XmlRawFwEntryList)
                 {
-                    XML_RAW_FWENTRY RawFwentry = item;
-
                     // IGNORE entries get no .ffs file, so they are neither packaged in the volume
                     // nor listed in the metadata.
                     if (!RawFwentry.Operation.Equals(gDynamicVar.dOperationTypeByValue[FWENTRY_OPERATION_TYPE.IGNORE]
@@ -555,7 +553,7 @@ namespace FVCreator
                     // Each entry is marshalled through unmanaged memory so that its fixed-size
                     // char arrays are laid out as declared. The buffer is freed in finally even
                     // when the write fails.
-                    IntPtr Ptr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(QPAYLOAD_METADATA_FWENTRY)));
+                    IntPtr Ptr = Marshal.AllocHGlobal(iOneMetadataEntrySize);
                     byte[] bytes = new byte[iOneMetadataEntrySize];
 
                     try
