@@ -29,7 +29,7 @@ namespace FVCreator
         static void Main(string[] args)
         {
             // Stays "0" here. ProcessSysFwFFSCreation takes it by value and hands its own copy by
-            // reference to ParseInputXMl, so the parsed value reaches GenerateSysFwMetaDataFile
+            // reference to ParseInputXml, so the parsed value reaches GenerateSysFwMetaDataFile
             // without coming back to Main.
             string sBreakingChangeNumber = "0";
             List<string> lsFFs = new List<string>();
@@ -531,7 +531,7 @@ namespace FVCreator
                 SysFwMetaData.LowestSupportedVersion = FwVerBinaryData.LowestSupportedFwVersion;
 
                 // The value reaching here has already passed the digits-only regex in
-                // ParseInputXMl. Convert.ToUInt32 still throws on values above uint.MaxValue, and
+                // ParseInputXml. Convert.ToUInt32 still throws on values above uint.MaxValue, and
                 // that exception is caught below.
                 SysFwMetaData.BreakingChangeNumber = Convert.ToUInt32(sBreakingChangeNumber);
 
@@ -804,7 +804,7 @@ namespace FVCreator
                 }
 
                 // Parse the input XMl build global dynamic variables and firmware listes
-                if (!ParseInputXMl(sXMLFileName, ref sBreakingChangeNumber, ref gDynamicVar))
+                if (!ParseInputXml(sXMLFileName, ref sBreakingChangeNumber, ref gDynamicVar))
                 {
                     Console.WriteLine("ERROR: Error parsing XML file.");
                     return false;
@@ -867,15 +867,15 @@ namespace FVCreator
         {
             string sFFSFileName = "EC_FW";
             string cmd_str = null;
-            string sTmpVal = null;
+            string sGuid = null;
 
-            sTmpVal = "{4DC8BBB0-D3F6-4407-B46B-4B729F606DC0}";
-            sTmpVal = sTmpVal.Trim(new char[] { '{', '}' });
+            sGuid = "{4DC8BBB0-D3F6-4407-B46B-4B729F606DC0}";
+            sGuid = sGuid.Trim(new char[] { '{', '}' });
 
             // The EC image always becomes EC_FW.ffs in the current directory under a fixed GUID,
             // so two EC packagings in the same directory overwrite each other's .ffs.
             cmd_str = String.Join(" ", "-o", sFFSFileName + ".ffs",
-                                       "-t", "EFI_FV_FILETYPE_RAW", "-g", sTmpVal, "-s", "-v", "-i", "\"" + sEcFwFileName + "\"");
+                                       "-t", "EFI_FV_FILETYPE_RAW", "-g", sGuid, "-s", "-v", "-i", "\"" + sEcFwFileName + "\"");
 
             try
             {
@@ -1059,7 +1059,7 @@ namespace FVCreator
                                                        ref GlobalDynamicVariable gDynamicVar)
         {
 
-            string FileGuid = null;
+            string PartitionTypeGuid = null;
 
             //Operation
             if (RawFwentry.Operation != null)
@@ -1284,16 +1284,16 @@ namespace FVCreator
             }
             if (RawFwentry.UpdatePath.PartitionTypeGUID != null)
             {
-                FileGuid = RawFwentry.UpdatePath.PartitionTypeGUID.Trim(new char[] { '{', '}' });
+                PartitionTypeGuid = RawFwentry.UpdatePath.PartitionTypeGUID.Trim(new char[] { '{', '}' });
                 // An empty GUID (after braces are stripped) leaves PartitionTypeGUID at its
                 // default all-zero value, which the duplicate checks then compare like any other.
-                if (!FileGuid.Equals("", StringComparison.CurrentCultureIgnoreCase))
+                if (!PartitionTypeGuid.Equals("", StringComparison.CurrentCultureIgnoreCase))
                 {
                     try
                     {
                         // An invalid GUID string makes the Guid constructor throw; that is
                         // reported as a validation failure.
-                        MetaDataFwentry.UpdatePath.PartitionTypeGUID = new Guid(FileGuid);
+                        MetaDataFwentry.UpdatePath.PartitionTypeGUID = new Guid(PartitionTypeGuid);
                     }
                     catch (Exception e)
                     {
@@ -1349,12 +1349,12 @@ namespace FVCreator
             }
             if (RawFwentry.BackupPath.PartitionTypeGUID != null)
             {
-                FileGuid = RawFwentry.BackupPath.PartitionTypeGUID.Trim(new char[] { '{', '}' });
-                if (!FileGuid.Equals("", StringComparison.CurrentCultureIgnoreCase))
+                PartitionTypeGuid = RawFwentry.BackupPath.PartitionTypeGUID.Trim(new char[] { '{', '}' });
+                if (!PartitionTypeGuid.Equals("", StringComparison.CurrentCultureIgnoreCase))
                 {
                     try
                     {
-                        MetaDataFwentry.BackupPath.PartitionTypeGUID = new Guid(FileGuid);
+                        MetaDataFwentry.BackupPath.PartitionTypeGUID = new Guid(PartitionTypeGuid);
                     }
                     catch (Exception e)
                     {
@@ -1627,8 +1627,8 @@ namespace FVCreator
         // validate all FwEntry.
         private static bool FwEntryListValidationMain(ref GlobalDynamicVariable gDynamicVar)
         {
-            string matchIdentifierEntry = null;
-            string matchIdentifierAttribute = null;
+            string matchIdentifier1 = null;
+            string matchIdentifier2 = null;
 
             // Process each entry in the global XmlRawFwEntryList list.
             // Check all the parameter rules.
@@ -1788,18 +1788,18 @@ namespace FVCreator
                             String sDestDevice2 = new String(QpayloadFwEntry2.UpdatePath.PartitionName);
                             String sDestDevice2Backup = new String(QpayloadFwEntry2.BackupPath.PartitionName);
 
-                            matchIdentifierEntry = matchIdentifierAttribute = null;
+                            matchIdentifier1 = matchIdentifier2 = null;
                             if(gDynamicVar.isMatchIdentifierInXML)
                             {
                                 // An identifier of all zero characters counts as absent.
                                 if (Array.Exists(QpayloadFwEntry1.MatchIdentifier, arrElement => arrElement != 0))
                                 {
-                                    matchIdentifierEntry = new String(QpayloadFwEntry1.MatchIdentifier);
+                                    matchIdentifier1 = new String(QpayloadFwEntry1.MatchIdentifier);
                                 }
                                 
                                 if (Array.Exists(QpayloadFwEntry2.MatchIdentifier, arrElement => arrElement != 0))
                                 {
-                                    matchIdentifierAttribute = new String(QpayloadFwEntry2.MatchIdentifier);
+                                    matchIdentifier2 = new String(QpayloadFwEntry2.MatchIdentifier);
                                 }
                             }
 
@@ -1810,19 +1810,19 @@ namespace FVCreator
                                 (QpayloadFwEntry1.UpdatePath.PartitionTypeGUID.Equals(QpayloadFwEntry2.UpdatePath.PartitionTypeGUID)) &&
                                 (sDestDevice1.Equals(sDestDevice2)))
                             {
-                                if (String.IsNullOrEmpty(matchIdentifierEntry) || String.IsNullOrEmpty(matchIdentifierAttribute))
+                                if (String.IsNullOrEmpty(matchIdentifier1) || String.IsNullOrEmpty(matchIdentifier2))
                                 {    
                                    Console.WriteLine("ERROR: same partition update path found in the list.");
                                    return false;
                                 }
 
-                                if (matchIdentifierEntry.Equals(matchIdentifierAttribute))
+                                if (matchIdentifier1.Equals(matchIdentifier2))
                                 {
                                     Console.WriteLine("ERROR: same partition update path with same match identifier found in the list.");
                                     return false;
                                 }
 
-                                if (!matchIdentifierEntry.Equals(matchIdentifierAttribute))
+                                if (!matchIdentifier1.Equals(matchIdentifier2))
                                 {
                                     XML_RAW_FWENTRY RawFwentry1 = FindXmlRawFwEntryNode(ref QpayloadFwEntry1, ref gDynamicVar);
                                     XML_RAW_FWENTRY RawFwentry2 = FindXmlRawFwEntryNode(ref QpayloadFwEntry2, ref gDynamicVar);
@@ -1859,19 +1859,19 @@ namespace FVCreator
                                 (QpayloadFwEntry1.BackupPath.PartitionTypeGUID.Equals(QpayloadFwEntry2.BackupPath.PartitionTypeGUID)) &&
                                 (sDestDevice1Backup.Equals(sDestDevice2Backup)))
                             {
-                                if (String.IsNullOrEmpty(matchIdentifierEntry) || String.IsNullOrEmpty(matchIdentifierAttribute))
+                                if (String.IsNullOrEmpty(matchIdentifier1) || String.IsNullOrEmpty(matchIdentifier2))
                                 {    
                                     Console.WriteLine("ERROR: same partition backup path found in the list.");
                                     return false;
                                 }
 
-                                if (matchIdentifierEntry.Equals(matchIdentifierAttribute))
+                                if (matchIdentifier1.Equals(matchIdentifier2))
                                 {
                                     Console.WriteLine("ERROR: same partition backup path with same match identifier found in the list.");
                                     return false;
                                 }
 
-                                if (!matchIdentifierEntry.Equals(matchIdentifierAttribute))
+                                if (!matchIdentifier1.Equals(matchIdentifier2))
                                 {
                                     XML_RAW_FWENTRY RawFwentry1 = FindXmlRawFwEntryNode(ref QpayloadFwEntry1, ref gDynamicVar);
                                     XML_RAW_FWENTRY RawFwentry2 = FindXmlRawFwEntryNode(ref QpayloadFwEntry2, ref gDynamicVar);
@@ -1907,7 +1907,7 @@ namespace FVCreator
         }
 
         //Parse the input XML and fill the Gloable structures.
-        private static bool ParseInputXMl(string sXMLFile, ref string sBreakingChangeNumber, ref GlobalDynamicVariable gDynamicVar)
+        private static bool ParseInputXml(string sXMLFile, ref string sBreakingChangeNumber, ref GlobalDynamicVariable gDynamicVar)
         {
             XmlDocument xDoc = new XmlDocument();
             // With no resolver, external DTDs and entities are not fetched while loading.
