@@ -6,7 +6,7 @@ using static FVCreator.Tests.FvRun;
 
 namespace FVCreator.Tests
 {
-    public class JobTests
+    public class CommandLineTests
     {
         [Fact]
         public void VersionPrintsTheToolVersion()
